@@ -1,0 +1,41 @@
+using System;
+using System.Runtime.CompilerServices;
+using Syncfusion.SfDataGrid.XForms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using PELRAZO.Models;
+using Syncfusion.XForms.Buttons;
+using Syncfusion.XForms.TextInputLayout;
+using Syncfusion.SfNumericTextBox.XForms;
+using PELRAZO.Models.Methods;
+
+namespace PELRAZO {
+    public partial class Page05PartRecording : PageBase
+    {    
+        private async void GridParts_GridLongPressed(object sender, GridLongPressedEventArgs args)
+        {
+            // Any exception from the dialog or the removal is swallowed, so a failed delete leaves
+            // the grid unchanged without notice.
+            try
+            {
+                // Row index 0 is the grid header, so only data rows are considered. The row's
+                // record is then handed over as a ReportPart.
+                if (args.RowIndex > 0)
+                {
+
+                    // Removal happens only after the user answers "Ja" in the confirmation dialog.
+                    if (await DisplayAlert("Bitte bestätigen!", "Wollen Sie den Part löschen?", "Ja", "Nein"))
+                    {
+                        DeleleteReportPart(args.RowIndex, (ReportPart)args.Record);
+                    }
+                }
+            }
+            catch
+            { }
+        }
+        #region Member
+        private enum Modes { SinglePart = 1, MultiPart = 2 };
+
+        #endregion
+    }
+}

@@ -1,4 +1,3 @@
-using PELRAZO.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

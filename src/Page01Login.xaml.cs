@@ -6,7 +6,6 @@ namespace PELRAZO
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
 	using Syncfusion.XForms.Buttons;
-	using Syncfusion.XForms.Border;
 	using System.Net;
 	using Plugin.DeviceInfo;
 	using System.Net.Security;

@@ -5,6 +5,7 @@ using PELRAZO.Utils;
 using PELRAZO.Models;
 using Syncfusion.SfDataGrid.XForms;
 using PELRAZO.Models.Collections;
+using PELRAZO.Helpers;
 
 namespace PELRAZO
 {

@@ -7,7 +7,6 @@ using PELRAZO.Models;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
 using Syncfusion.SfNumericTextBox.XForms;
-using PELRAZO.Models.Methods;
 
 namespace PELRAZO {
     public partial class Page05PartRecording : PageBase
@@ -34,7 +33,6 @@ namespace PELRAZO {
             { }
         }
         #region Member
-        private enum Modes { SinglePart = 1, MultiPart = 2 };
 
         #endregion
     }

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using PELRAZO.Controls;
 using PELRAZO.Models;
 using PELRAZO.Storage;
-using PELRAZO.Utils.Enums;
+using static PELRAZO.Utils.Enums;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Essentials;
 using Xamarin.Forms;

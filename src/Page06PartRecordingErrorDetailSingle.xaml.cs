@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Syncfusion.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.SfDataGrid.XForms;
 using static PELRAZO.Utils.Enums;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using PCLStorage;
 using PELRAZO.Storage;
-using PELRAZO.Controls;
 
 namespace PELRAZO
 {

@@ -1,6 +1,5 @@
 using GARVENOR.Models;
 using GARVENOR.Network.Requests;
-using PELRAZO.Models.Table;
 using PELRAZO.Storage;
 using PELRAZO.Utils;
 using Syncfusion.SfDataGrid.XForms;

@@ -3,10 +3,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using PELRAZO.Models;
-using PELRAZO.Models.Interface;
 using PELRAZO.Storage;
 using PELRAZO.Network.Requests;
-using PELRAZO.Models.Static;
 using PELRAZO.Models.Collections;
 
 namespace PELRAZO

@@ -1,5 +1,4 @@
 using System;
-using PELRAZO.Localization;
 
 namespace PELRAZO.Models
 {

@@ -1,4 +1,3 @@
-using GARVENOR.Models.Job;
 using System.Collections.ObjectModel;
 
 namespace PELRAZO.Models

@@ -1,4 +1,3 @@
-using PELRAZO.Localization;
 using System;
 using System.Xml.Serialization;
 

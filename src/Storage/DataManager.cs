@@ -1,9 +1,5 @@
 using PELRAZO.Models;
 using PELRAZO.Models.Collections;
-using PELRAZO.Models.Interface;
-using PELRAZO.Models.Static;
-using PELRAZO.Storage.Config;
-using PELRAZO.Storage.FileSystem;
 using PELRAZO.Storage.Interfaces;
 using PELRAZO.Utils;
 

@@ -1,6 +1,5 @@
 using PELRAZO.Models;
 using PELRAZO.Network.Requests;
-using PELRAZO.Models.Static;
 using PELRAZO.Models.Collections;
 using System;
 using static PELRAZO.Storage.DataManager;

@@ -1,6 +1,4 @@
-using PELRAZO.Config;
 using PELRAZO.Models;
-using PELRAZO.Models.Static;
 using PELRAZO.Storage;
 using PELRAZO.Storage.Interfaces;
 using PELRAZO.Utils;
@@ -20,7 +18,7 @@ namespace PELRAZO.Utils
         /// Serialises with the object's runtime type. StringWriter declares UTF-16, so the XML
         /// header says utf-16.
         /// </summary>
-        public static String ObjectToXMLString(IStorableObject obj)
+        public static String ObjectToXMLString(this IStorableObject obj)
         {
             var serializer = new XmlSerializer(obj.GetType());
             using (var sww = new StringWriter())
@@ -35,7 +33,7 @@ namespace PELRAZO.Utils
         /// <summary>
         /// Throws InvalidCastException if the XML does not deserialise to an IStorableObject.
         /// </summary>
-        public static IStorableObject XMLStringToStorableObject(string xmlstring, Type t)
+        public static IStorableObject XMLStringToStorableObject(this string xmlstring, Type t)
         {
             var serializer = new XmlSerializer(t);
             using (var reader = new StringReader(xmlstring))

@@ -1,5 +1,4 @@
 using PELRAZO.Models;
-using PELRAZO.PageModels;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 

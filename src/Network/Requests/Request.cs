@@ -1,7 +1,6 @@
 using GARVENOR.Network.Requests;
 using PELRAZO.Models;
 using PELRAZO.Utils;
-using Syncfusion.Data.Interfaces;
 using System;
 using System.IO;
 using System.Net.Http;

@@ -52,8 +52,8 @@ namespace PELRAZO.Network.Requests
 
 
         /// <summary>
-        /// The base constructor overwrites this default with the "portalurl" application property,
-        /// which must exist or the indexer throws.
+        /// The base constructor overwrites this default with the "portalurl" application property
+        /// once one is stored.
         /// </summary>
         protected StringWriter sw = new StringWriter();
         //Set the used host of the service to use
@@ -68,7 +68,8 @@ namespace PELRAZO.Network.Requests
 
         public Request()
         {
-            url = Convert.ToString(
+            if (Application.Current.Properties.ContainsKey("portalurl"))
+                url = Convert.ToString(
                         Application.Current.Properties["portalurl"]);
         }
 

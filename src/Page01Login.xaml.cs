@@ -96,8 +96,12 @@ namespace PELRAZO
 			if (this.txtClient.Text.Length >= 3)
             {
 				WebClient wc = new WebClient();
+				// The lookup address is the "lookupurl" setting when one is stored, else the written one.
+				string lookupUrl = "https://api.portal.example/interfaces/dispocloud_getportalurl.php";
+				if (Application.Current.Properties.ContainsKey("lookupurl"))
+					lookupUrl = Convert.ToString(Application.Current.Properties["lookupurl"]);
 
-				txtPortalUrl.Text = wc.DownloadString($"https://api.portal.example/interfaces/dispocloud_getportalurl.php?code={Uri.EscapeDataString(txtClient.Text)}");
+				txtPortalUrl.Text = wc.DownloadString($"{lookupUrl}?code={Uri.EscapeDataString(txtClient.Text)}");
             }
         }
 

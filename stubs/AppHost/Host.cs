@@ -105,7 +105,7 @@ namespace AppHost
         {
             line = line.Trim();
             if (line.Length == 0) return;
-            string[] parts = line.Split(' ', 3);
+            string[] parts = line.Split(' ', VerbOf(line) == "tap" || VerbOf(line) == "done" ? 2 : 3);
             string verb = parts[0];
             string name = parts.Length > 1 ? parts[1] : "";
             string rest = parts.Length > 2 ? parts[2] : (verb == "type" ? "" : null);
@@ -133,8 +133,11 @@ namespace AppHost
             Settle(60);
         }
 
+        static string VerbOf(string line) => line.Split(' ')[0];
+
         string Execute(string verb, string name, string rest)
         {
+            if (alerts.Count > 0 && verb != "yes" && verb != "no") return "Erst die offene Meldung beantworten (yes / no).";
             switch (verb)
             {
                 case "yes":
@@ -216,10 +219,10 @@ namespace AppHost
             {
                 var holder = Find(path[0]);
                 int row = int.Parse(path[1]);
-                scope = (holder is SfDataGrid grid ? grid.CellViews(grid.Rows[row]) : new[] { ((ViewCell)((ListView)holder).TemplatedItems[row]).View })
-                    .SelectMany(Visible).ToList();
+                var roots = holder is SfDataGrid grid ? grid.CellViews(grid.Rows[row]).Cast<Element>().ToList() : new List<Element> { ((ListView)holder).TemplatedItems[row] };
+                scope = roots.SelectMany(r => Visible(r is ViewCell cell ? cell.View : r)).ToList();
                 name = path[2];
-                var byXName = scope.Select(e => NameScope.GetNameScope(e)?.FindByName(name)).FirstOrDefault(e => e != null);
+                var byXName = roots.Concat(scope).Select(e => NameScope.GetNameScope(e)?.FindByName(name)).FirstOrDefault(e => e != null);
                 if (byXName != null) return byXName;
             }
             else
@@ -294,7 +297,8 @@ namespace AppHost
             return text.ToString().TrimEnd();
         });
 
-        static string Colour(Color c) => c == Color.Default || c.A == 0 ? "" : $" ({c.ToHex()})";
+        static string Hex(Color c) => $"#{(int)(c.R * 255):X2}{(int)(c.G * 255):X2}{(int)(c.B * 255):X2}";
+        static string Colour(Color c) => c == Color.Default || c.A == 0 ? "" : $" ({Hex(c)})";
 
         static string Describe(Element e, string name)
         {
@@ -348,7 +352,7 @@ namespace AppHost
                     }
                     var style = g.CellStyleOf(r, g.Columns.IndexOf(c));
                     string value = g.CellText(rows[r], c);
-                    cells.Add(style.BackgroundColor != Color.Default && style.ForegroundColor == style.BackgroundColor ? $"({style.BackgroundColor.ToHex()})" : value);
+                    cells.Add(style.BackgroundColor != Color.Default && style.ForegroundColor == style.BackgroundColor ? $"({Hex(style.BackgroundColor)})" : value);
                 }
                 bool selected = g.SelectedItems.Contains(rows[r]);
                 text.Append($"{Environment.NewLine}  {(selected ? "*" : " ")}{r}: {string.Join(" | ", cells)}");

@@ -376,6 +376,7 @@ namespace PELRAZO
                 ColumnSizer = ColumnSizer.Star
             };
             GridParts.GridLongPressed += OnGridLongPressed;
+            GridParts.GridLongPressed += GridParts_GridLongPressed;
 
             // Newest records first; the sort names RecordTime, which is hidden but still must stay
             // in the column list to be sorted by.

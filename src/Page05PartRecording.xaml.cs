@@ -418,12 +418,12 @@ namespace PELRAZO
         private void DeleleteReportPart(int index, ReportPart reportPart)
         {
             // Deletion is a soft delete: the record is stored with IsDeleted set, and only the
-            // in-memory list loses the row. ReloadList then rebuilds the grid because the row
-            // count changed.
+            // in-memory list loses the row itself. ReloadList then rebuilds the grid because the
+            // row count changed.
             reportPart.IsDeleted = true;
             _data.StoreObjectSingle(reportPart);
 
-            _data.reportParts.ReportPartList.RemoveAt(index);
+            _data.reportParts.ReportPartList.Remove(reportPart);
 
             ReloadList();
         }

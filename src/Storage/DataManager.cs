@@ -71,14 +71,13 @@ namespace PELRAZO.Storage
         }
 
         /// <summary>
-        /// The workers are started before the reports finish loading. A sync can therefore move
-        /// files while the in-memory list is still being filled.
+        /// The master data worker starts at once; the sync worker only once the reports are
+        /// loaded, so no sync moves a file while the in-memory list is still being filled.
         /// </summary>
         public async void Start()
         {
             // Start working-processes
             syncWorker = new DataManager_SyncWorker(this);
-            syncWorker.RunWorkerAsync();
 
             masterdataWorker = new DataManager_MasterDataWorker(this);
             masterdataWorker.RunWorkerAsync();
@@ -90,8 +89,9 @@ namespace PELRAZO.Storage
             repPending = await LoadReports(RecordingFileTypes.Pending);
             repSent = await LoadReports(RecordingFileTypes.Sent);
 
-            // Pending and sent reports are merged into one list. Reports in the error state are
-            // not loaded.
+            // Pending and sent reports are merged into one list, replacing what an earlier start
+            // loaded. Reports in the error state are not loaded.
+            reportParts.ReportPartList.Clear();
             foreach (ReportPart rp in repPending.ReportPartList)
             {
                 reportParts.ReportPartList.Add(rp);
@@ -100,6 +100,7 @@ namespace PELRAZO.Storage
             {
                 reportParts.ReportPartList.Add(rp);
             }
+            syncWorker.RunWorkerAsync();
 
             isRunning = true;
         }

@@ -333,15 +333,15 @@ namespace PELRAZO.Storage
         }
 
         /// <summary>
-        /// Copies the object into its sent folder and then deletes the original; the index is
-        /// updated only when the write succeeds. The type argument is not used.
+        /// Copies the object into the folder of the given type (e.g. Sent or Error) and then
+        /// deletes the original; the index is updated only when the write succeeds.
         /// </summary>
         public static async Task<bool> MoveRequestTo(IStorableObject obj, DataManager.RecordingFileTypes type)
         {
             try
             {
                 IFolder targetfolder = null;
-                folderlist.TryGetValue(obj.GetSentFileListKey(), out targetfolder);
+                folderlist.TryGetValue(obj.GetType().Name + "_" + type.ToString(), out targetfolder);
                 IFile file = null;
                 filelist.TryGetValue(obj.GetFileName(),out file);
 

@@ -52,7 +52,9 @@ namespace AppHost
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            if (!queue.IsAddingCompleted) queue.Add(() => d(state));
+            // Work posted after the app has quit (by a thread it left running) is dropped.
+            try { queue.Add(() => d(state)); }
+            catch (InvalidOperationException) { }
         }
 
         public override void Send(SendOrPostCallback d, object state)

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Xml.Serialization;
+using PELRAZO.Utils;
 
 namespace PELRAZO.Helpers
 {
@@ -11,14 +12,10 @@ namespace PELRAZO.Helpers
         /// </summary>
         public static object CloneObject(object obj)
         {
-            var serializer = new XmlSerializer(obj.GetType());
             using (var sw = new StringWriter())
             {
-                serializer.Serialize(sw, obj);
-                using (var reader = new StringReader(sw.ToString()))
-                {
-                    return serializer.Deserialize(reader);
-                }
+                new XmlSerializer(obj.GetType()).Serialize(sw, obj);
+                return Conv.XMLStringToObject(sw.ToString(), obj.GetType());
             }
         }
     }

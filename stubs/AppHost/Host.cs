@@ -350,7 +350,7 @@ namespace AppHost
                         cells.Add(string.Join(" ", Visible(views[template++]).Select(v => Describe(v, null)).Where(s => s != null).Select(s => s.Substring(s.IndexOf(':') + 2))));
                         continue;
                     }
-                    var style = g.CellStyleOf(r, g.Columns.IndexOf(c));
+                    var style = g.CellStyleOf(rows[r], r, g.Columns.IndexOf(c));
                     string value = g.CellText(rows[r], c);
                     cells.Add(style.BackgroundColor != Color.Default && style.ForegroundColor == style.BackgroundColor ? $"({Hex(style.BackgroundColor)})" : value);
                 }

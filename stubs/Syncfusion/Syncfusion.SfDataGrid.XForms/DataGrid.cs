@@ -197,9 +197,8 @@ namespace Syncfusion.SfDataGrid.XForms
         }
 
         /// <summary>For the device: the style the app gives a cell through QueryCellStyle.</summary>
-        public CellStyle CellStyleOf(int rowIndex, int columnIndex)
+        public CellStyle CellStyleOf(object row, int rowIndex, int columnIndex)
         {
-            object row = Rows[rowIndex];
             var args = new QueryCellStyleEventArgs { RowIndex = rowIndex + 1, ColumnIndex = columnIndex, CellValue = ValueOf(row, Columns[columnIndex].MappingName) };
             QueryCellStyle?.Invoke(this, args);
             return args.Style;

@@ -417,11 +417,12 @@ namespace PELRAZO
 
         private void DeleleteReportPart(int index, ReportPart reportPart)
         {
-            // Deletion is a soft delete: the record is stored with IsDeleted set, and only the
-            // in-memory list loses the row itself. ReloadList then rebuilds the grid because the
-            // row count changed.
+            // Deletion is a soft delete: the record is stored with IsDeleted set in the pending
+            // folder (one already sent goes back there), so the next upload sends the delete, and
+            // only the in-memory list loses the row itself. ReloadList then rebuilds the grid
+            // because the row count changed.
             reportPart.IsDeleted = true;
-            _data.StoreObjectSingle(reportPart);
+            _data.MoveReportPart(reportPart, DataManager.RecordingFileTypes.Pending);
 
             _data.reportParts.ReportPartList.Remove(reportPart);
 

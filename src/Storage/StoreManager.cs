@@ -334,7 +334,8 @@ namespace PELRAZO.Storage
 
         /// <summary>
         /// Copies the object into the folder of the given type (e.g. Sent or Error) and then
-        /// deletes the original; the index is updated only when the write succeeds.
+        /// deletes the original; the index is updated only when the write succeeds. An object
+        /// whose file already lies in that folder is written in place and stays there.
         /// </summary>
         public static async Task<bool> MoveRequestTo(IStorableObject obj, DataManager.RecordingFileTypes type)
         {
@@ -345,10 +346,10 @@ namespace PELRAZO.Storage
                 IFile file = null;
                 filelist.TryGetValue(obj.GetFileName(),out file);
 
-                // OpenIfExists makes the write overwrite an existing sent copy that has the same
-                // name.
+                // OpenIfExists makes the write overwrite an existing copy that has the same name,
+                // which is the file itself when it already lies in the target folder.
                 IFile targetfile = await targetfolder.CreateFileAsync(file.Name, CreationCollisionOption.OpenIfExists);
-                if (await StoreObject(obj.ObjectToXMLString(), targetfile))
+                if (await StoreObject(obj.ObjectToXMLString(), targetfile) && targetfile.Path != file.Path)
                 {
                     filelist.Remove(file.Name);
                     filelist.Add(targetfile.Name, targetfile);

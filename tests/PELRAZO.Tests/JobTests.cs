@@ -304,6 +304,15 @@ namespace PELRAZO.Tests
             Assert.Contains(s.Server.RequestLog, l => l.Contains("delete " + deleted));
             Assert.Equal(2, s.Server.ReportParts.Count);
             Assert.DoesNotContain(deleted, s.Server.ReportParts.Keys);
+
+            string uploaded = (string)s.StoredPart("Sent", "S2").Element("Guid");
+            s.Run("hold GridParts 0", "yes", "tap Schließen", "tap Synchronisieren", "yes");
+            Assert.DoesNotContain("| S2 |", s.Screen);
+            Assert.Contains(s.Server.RequestLog, l => l.Contains("delete " + uploaded));
+            Assert.Equal("true", (string)s.StoredPart("Sent", "S2").Element("IsDeleted"));
+            Assert.Empty(s.Stored("Pending"));
+            Assert.Single(s.Server.ReportParts);
+            Assert.DoesNotContain(uploaded, s.Server.ReportParts.Keys);
         }
 
         [Fact]

@@ -59,7 +59,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void UploadMovesSentEntriesKeepsFailedOnesPendingAndFailedDeletesGoToError()
+        public async Task UploadMovesSentEntriesKeepsFailedOnesPendingAndFailedDeletesGoToError()
         {
             using var s = new Session();
             s.OpenRecording();
@@ -80,6 +80,10 @@ namespace PELRAZO.Tests
             Assert.Empty(s.Stored("Pending"));
             s.StoredPart("Sent", "S1");
             Assert.Single(s.Server.ReportParts);
+
+            // A second pass that moves the same entry finds it in the target folder already.
+            await StoreManager.MoveRequestTo(s.Data.reportParts.ReportPartList[0], DataManager.RecordingFileTypes.Sent);
+            s.StoredPart("Sent", "S1");
         }
 
         [Fact]

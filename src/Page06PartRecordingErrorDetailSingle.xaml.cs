@@ -200,8 +200,6 @@ namespace PELRAZO
 
 		async void OKClicked(object sender, EventArgs e)
         {
-            PageResult = PageResultsOKCANCEL.OK;
-
 			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
 			selectedItems.Add(ErrorDetails.SelectedItem);
 			// A null list means no feature was chosen; the page then stays open and shows an
@@ -210,6 +208,7 @@ namespace PELRAZO
 
             if (ErrorDetailList != null)
             {
+                PageResult = PageResultsOKCANCEL.OK;
                 // A single checked part always records one direct reject per chosen feature,
                 // ignoring the counters.
                 if(_reportpart.CountChecked == 1)

@@ -13,8 +13,8 @@ namespace PELRAZO
     public partial class PageBase : ContentPage
     {
         /// <summary>
-        /// Left unset by this class. SyncMaster and Sync dereference it, so a subclass has to
-        /// assign it before they run.
+        /// Assigned by each subclass (ShowInfo hands it on to the Info page). SyncMaster and Sync
+        /// dereference it.
         /// </summary>
         protected DataManager _data;
         protected System.Threading.Thread _threadConnectionStatus;
@@ -36,7 +36,7 @@ namespace PELRAZO
 
         async void ShowInfo(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new Page70Info());
+            await Navigation.PushAsync(new Page70Info { _data = _data });
         }
 
         protected override void OnAppearing()
@@ -82,7 +82,7 @@ namespace PELRAZO
 
         /// <summary>
         /// Blocks the calling thread, polling every 100 ms until the master data worker sets
-        /// isMasterdataInitialized. There is no timeout.
+        /// isMasterdataInitialized or flags an error, for about 45 seconds at most.
         /// </summary>
         protected virtual void SyncMaster(object sender, EventArgs e)
         {
@@ -93,15 +93,21 @@ namespace PELRAZO
             }
 
             // Reload master data
+            _data.isErrorOnLastRequest = false;
             _data.Reload();
             // Reload has just cleared this flag. Only DownloadCompleted sets it again, after a
-            // successful download that returned content.
-            while (!_data.isMasterdataInitialized)
+            // successful download that returned content; a failed download flags an error.
+            int maxCount = 0;
+            while (!_data.isMasterdataInitialized && !_data.isErrorOnLastRequest && maxCount <= 450)
             {
                 System.Threading.Thread.Sleep(100);
+                maxCount = maxCount + 1;
             }
 
-            DisplayAlert("Basisdaten laden", "Die Basisdaten wurden aktualisiert", "OK");
+            if (_data.isErrorOnLastRequest)
+                DisplayAlert("Fehler bei der Datenverbindung", _data.lastErrorMessage, "OK");
+            else
+                DisplayAlert("Basisdaten laden", "Die Basisdaten wurden aktualisiert", "OK");
 
         }
 

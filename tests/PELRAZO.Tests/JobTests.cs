@@ -213,7 +213,9 @@ namespace PELRAZO.Tests
             Assert.IsType<Page06PartRecordingErrorDetailSingle>(s.Page);
             s.Run("tap Bestätigen");
             Assert.StartsWith("Fehlermerkmal nicht ausgewählt", s.Alert);
-            s.Run("yes", "pick ErrorDetails 0", "tap Bestätigen");
+            s.Run("yes", "back");
+            Assert.Single(s.Stored("Pending"));
+            s.Run("tap n.i.O. (gesperrt)", "pick ErrorDetails 0", "tap Bestätigen");
             Assert.IsType<Page05PartRecording>(s.Page);
             var s2 = s.StoredPart("Pending", "S2");
             Assert.Equal(("1", "red", "F-01"), ((string)s2.Element("CountFailed"), (string)s2.Element("Status"), (string)s2.Element("ErrorDetailsList").Element("ErrorDetails").Element("cataloguenumber")));
@@ -356,6 +358,11 @@ namespace PELRAZO.Tests
             Assert.Equal("Basisdaten laden: Die Basisdaten wurden aktualisiert", s.Alert);
             Assert.Equal(2, s.Server.RequestLog.Count(l => l.Contains("GET_DCMAPS_MASTERDATA")));
             Assert.Equal(3, s.Data.MasterData.JobList.Count);
+
+            s.Run("yes");
+            s.Server.Stop();
+            s.Run("tap Basisdaten laden");
+            Assert.StartsWith("Fehler bei der Datenverbindung: Fehler bei der Datenübertragung", s.Alert);
         }
 
         [Fact]
@@ -367,7 +374,9 @@ namespace PELRAZO.Tests
             Assert.Equal("DispoCalc Mobile App", s.Field<Label>("lblProductName").Text);
             Assert.StartsWith("Version 4.0.3534.1", s.Field<Label>("lblVersionInfo").Text);
             Assert.StartsWith("Copyright ©2020-2025", s.Field<Label>("lblCopyright").Text);
-            s.Run("back");
+            s.Run("tap Synchronisieren");
+            Assert.Contains("Bitte melden Sie sich zuerst an", s.Alert);
+            s.Run("yes", "back");
             Assert.IsType<Page01Login>(s.Page);
         }
 

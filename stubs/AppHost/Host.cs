@@ -47,6 +47,7 @@ namespace AppHost
                     Print($"[Meldung] {args.Title}: {args.Message?.Replace(Environment.NewLine, " ")}  [{string.Join(" / ", new[] { args.Accept, args.Cancel }.Where(b => b != null))}]");
                 });
                 App = new PELRAZO.App();
+                App.SendStart();
                 loop.AfterWork = ShowVisiblePage;
                 ShowVisiblePage();
             });
@@ -126,6 +127,10 @@ namespace AppHost
                     if (said != null) Print(said);
                 }
             }
+            catch (Exception ex) when (FromApp(ex))
+            {
+                Print("Unbehandelte Ausnahme: " + ex);
+            }
             catch (Exception ex)
             {
                 Print("Fehler: " + ex.Message);
@@ -134,6 +139,9 @@ namespace AppHost
         }
 
         static string VerbOf(string line) => line.Split(' ')[0];
+
+        /// <summary>Thrown in the app's own code (its handlers), not a command the host refuses.</summary>
+        bool FromApp(Exception ex) => new StackTrace(ex).GetFrames().Any(f => f.GetMethod()?.DeclaringType?.Assembly == App.GetType().Assembly);
 
         string Execute(string verb, string name, string rest)
         {
@@ -373,7 +381,8 @@ namespace AppHost
             return text.ToString();
         }
 
-        /// <summary>Quit: the page leaves the screen and the app goes to sleep, as when the device closes it.</summary>
+        /// <summary>Quit: the page leaves the screen and the app goes to sleep (saving its properties),
+        /// as when the device closes it.</summary>
         public void Dispose()
         {
             loop.Invoke(() =>
@@ -382,7 +391,8 @@ namespace AppHost
                 shown = null;
                 loop.AfterWork = null;
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            });
+                return App.SendSleepAsync();
+            }).GetAwaiter().GetResult();
             loop.Stop();
             foreach (var s in subscriptions) s.Dispose();
         }

@@ -25,6 +25,9 @@ namespace PELRAZO.Tests
             Assert.Contains("Version 4.0.3534.1", s.Field<Label>("lblVersionInfo").Text);
             foreach (var state in new[] { "Pending", "Sent", "Error" }) Assert.Empty(s.Stored(state));
 
+            s.Run("type txtClient DEMO", "type txtUsername pruefer1", "type txtPassword falsch", "tap Anmelden", "yes");
+            s.Restart();
+            Assert.Equal("DEMO", s.Field<Entry>("txtClient").Text);
             s.Login(multiPart: true, save: true);
             s.Restart();
 
@@ -67,7 +70,7 @@ namespace PELRAZO.Tests
             Assert.False(string.IsNullOrEmpty((string)s.Properties["token"]));
             Assert.Equal("pruefer1", s.Properties["username"]);
             Assert.Equal(0, s.Properties["usemultipartmode"]);
-            Assert.Contains("PA-2026-0142", File.ReadAllText(Path.Combine(s.Root, "DispoCalcMobileApp", "MasterData", "MasterData.txt")));
+            Assert.Contains("PA-2026-0142", File.ReadAllText(Path.Combine(s.AppFolder, "MasterData", "MasterData.txt")));
             Assert.Equal(3, s.Data.MasterData.JobList.Count);
         }
 
@@ -371,7 +374,7 @@ namespace PELRAZO.Tests
             using var s = new Session();
             s.Run("tap Info");
             Assert.IsType<Page70Info>(s.Page);
-            Assert.Equal("DispoCalc Mobile App", s.Field<Label>("lblProductName").Text);
+            Assert.Equal(typeof(App).Assembly.GetName().Name, s.Field<Label>("lblProductName").Text);
             Assert.StartsWith("Version 4.0.3534.1", s.Field<Label>("lblVersionInfo").Text);
             Assert.StartsWith("Copyright ©2020-2025", s.Field<Label>("lblCopyright").Text);
             s.Run("tap Synchronisieren");

@@ -79,7 +79,10 @@ namespace PELRAZO.Tests
         /// <summary>A field of the current page (x:Name fields are private).</summary>
         public T Field<T>(string name) => (T)Page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(Page);
 
-        public string[] Stored(string state) => Directory.GetFiles(Path.Combine(Root, "DispoCalcMobileApp", "RecordingData", "ReportPart", state));
+        /// <summary>The one folder the app made for its data under the local data folder.</summary>
+        public string AppFolder => Directory.GetDirectories(Root).Single(d => Directory.Exists(Path.Combine(d, "RecordingData")));
+
+        public string[] Stored(string state) => Directory.GetFiles(Path.Combine(AppFolder, "RecordingData", "ReportPart", state));
 
         public XElement StoredPart(string state, string serial) =>
             Stored(state).Select(f => XElement.Parse(File.ReadAllText(f))).Single(x => (string)x.Element("SerialNumber") == serial);

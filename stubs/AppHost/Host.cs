@@ -33,7 +33,7 @@ namespace AppHost
         {
             this.output = output;
             subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(this));
-            loop = new MainLoop(ex => Print("Unbehandelte Ausnahme: " + ex));
+            loop = new MainLoop(PrintUnhandled);
             loop.Invoke(() =>
             {
                 Device.PlatformServices = new PlatformServices(loop);
@@ -86,6 +86,9 @@ namespace AppHost
             lock (output) output.WriteLine(line);
         }
 
+        /// <summary>An exception out of the app's own code, on the main loop or during a command.</summary>
+        void PrintUnhandled(Exception ex) => Print("Unbehandelte Ausnahme: " + ex);
+
         /// <summary>Waits until the app has nothing left to do: no queued work, no open handler (one
         /// waiting for an alert counts as done), no request on its way; at most the given seconds.</summary>
         void Settle(double seconds)
@@ -129,7 +132,7 @@ namespace AppHost
             }
             catch (Exception ex) when (FromApp(ex))
             {
-                Print("Unbehandelte Ausnahme: " + ex);
+                PrintUnhandled(ex);
             }
             catch (Exception ex)
             {

@@ -101,7 +101,14 @@ namespace PELRAZO
 				if (Application.Current.Properties.ContainsKey("lookupurl"))
 					lookupUrl = Convert.ToString(Application.Current.Properties["lookupurl"]);
 
-				txtPortalUrl.Text = wc.DownloadString($"{lookupUrl}?code={Uri.EscapeDataString(txtClient.Text)}");
+				// A lookup that fails (e.g. no connection) leaves the portal address as it is.
+				try
+				{
+					txtPortalUrl.Text = wc.DownloadString($"{lookupUrl}?code={Uri.EscapeDataString(txtClient.Text)}");
+				}
+				catch (WebException)
+				{
+				}
             }
         }
 
@@ -207,10 +214,11 @@ namespace PELRAZO
 				int maxCount = 0;
 
 				// Polls every 100 ms until master data is ready or an error is flagged; maxCount
-				// runs 0 to 450, so the wait is capped at 451 × 100 ms, about 45 seconds.
+				// runs 0 to 450, so the wait is capped at 451 × 100 ms, about 45 seconds. Each
+				// step is awaited, so the UI thread stays free meanwhile.
 				while (_data.isMasterdataInitialized == false && _data.isErrorOnLastRequest == false && maxCount <= 450)
 				{
-					System.Threading.Thread.Sleep(100);
+					await System.Threading.Tasks.Task.Delay(100);
 					maxCount = maxCount + 1;
 				}
 

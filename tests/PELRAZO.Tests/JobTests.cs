@@ -47,6 +47,11 @@ namespace PELRAZO.Tests
             s.Run("type txtClient XYZ");
             Assert.Equal("", s.Field<Entry>("txtPortalUrl").Text);
             Assert.Equal(2, s.Server.RequestLog.Count(l => l.Contains("GET /portalurl")));
+
+            s.Server.Stop();
+            s.Run("type txtClient DEMO");
+            Assert.Equal("", s.Field<Entry>("txtPortalUrl").Text);
+            Assert.DoesNotContain("Unbehandelte Ausnahme", s.Output.ToString());
         }
 
         [Fact]

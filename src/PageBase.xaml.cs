@@ -81,10 +81,10 @@ namespace PELRAZO
         }
 
         /// <summary>
-        /// Blocks the calling thread, polling every 100 ms until the master data worker sets
-        /// isMasterdataInitialized or flags an error, for about 45 seconds at most.
+        /// Polls every 100 ms, awaiting each step so the UI thread stays free, until the master
+        /// data worker sets isMasterdataInitialized or flags an error, for about 45 seconds at most.
         /// </summary>
-        protected virtual void SyncMaster(object sender, EventArgs e)
+        protected async virtual void SyncMaster(object sender, EventArgs e)
         {
             if (!_data.isRunning)
             {
@@ -100,7 +100,7 @@ namespace PELRAZO
             int maxCount = 0;
             while (!_data.isMasterdataInitialized && !_data.isErrorOnLastRequest && maxCount <= 450)
             {
-                System.Threading.Thread.Sleep(100);
+                await System.Threading.Tasks.Task.Delay(100);
                 maxCount = maxCount + 1;
             }
 
@@ -122,9 +122,6 @@ namespace PELRAZO
         /// </summary>
         protected async void threadConnectionStatus()
         {
-            // The flag is set inside the thread rather than in startConnectionMonitoring. A stop
-            // issued before the thread begins running is therefore overwritten.
-            _threadConnectionStatusRunning = true;
             while (_threadConnectionStatusRunning)
             {
                 Boolean iserror = false;
@@ -160,6 +157,8 @@ namespace PELRAZO
         {
             if (CanMonitorConnection())
             {
+                // Set before the thread starts, so a stop issued before it runs is kept.
+                _threadConnectionStatusRunning = true;
                 _threadConnectionStatus = new System.Threading.Thread(threadConnectionStatus);
                 _threadConnectionStatus.Start();
             }

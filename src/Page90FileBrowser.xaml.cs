@@ -91,6 +91,12 @@ namespace PELRAZO
 		{
 			RequestGetFile request = new RequestGetFile(_scope, _scopedata1, _scopedata2, _scopedata3, f.guid, f.name);
 			PELRAZO.Models.Response resp = await request.SendRequest();
+			// Any code but 820 (file stored) carries an error text instead of a path; it is shown.
+			if (resp.response_code != "820")
+			{
+				await DisplayAlert("Fehler", resp.response_message, "OK");
+				return;
+			}
 			// The response message is passed on as the path of the downloaded file.
 			await Launcher.OpenAsync(new OpenFileRequest { File = new ReadOnlyFile(resp.response_message) });
 

@@ -12,15 +12,14 @@ namespace PELRAZO.Models
 
         /// <summary>
         /// Joins name and description with " - " only when both are non-blank, for example "A - B";
-        /// it throws when description or name is null, which the parameterless constructor leaves
-        /// them as.
+        /// a missing (null) name or description counts as blank.
         /// </summary>
         public string DisplayName
         {
             get
             {
-                string txt = name;
-                if (description.Trim().Length > 0)
+                string txt = name ?? "";
+                if (!string.IsNullOrWhiteSpace(description))
                 {
                     if (txt.Trim().Length > 0) txt += " - ";
                     txt += description.Trim();

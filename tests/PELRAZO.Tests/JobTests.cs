@@ -114,8 +114,10 @@ namespace PELRAZO.Tests
         {
             using var s = new Session();
             s.Login();
+            s.Data.MasterData.JobList.Single(j => j.jobnumber == "PA-2026-0142").CheckInstructions[0].description = null;
             s.Run("tap JobGrid/0/Details", "tap GridCheckinstructions/0/Dateien");
             Assert.IsType<Page90FileBrowser>(s.Page);
+            Assert.EndsWith("Prüfanweisung: PA-100", s.Field<Label>("LabelInfo").Text);
             Assert.Contains("Pruefanweisung_PA-100.txt", s.Screen);
             Assert.Contains("Grenzmuster_PA-100.txt", s.Screen);
 
@@ -128,6 +130,13 @@ namespace PELRAZO.Tests
             string path = Path.Combine(s.Root, "Grenzmuster_PA-100.txt");
             Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "DEMO", "files", "PA-100_Grenzmuster.txt")), File.ReadAllText(path));
             Assert.Contains(path, opened.ToString());
+
+            string portal = (string)s.Properties["portalurl"];
+            s.Properties["portalurl"] = "http://127.0.0.1:1/receiver";
+            s.Run("row GridFiles 0");
+            Assert.StartsWith("Fehler: Fehler bei der Datenübertragung", s.Alert);
+            s.Run("yes");
+            s.Properties["portalurl"] = portal;
 
             s.Run("back", "back", "tap JobGrid/1/Details", "tap GridCheckinstructions/0/Dateien");
             Assert.Contains("Für dieses Element sind keine Dateien vorhanden", s.Screen);

@@ -177,8 +177,9 @@ namespace PELRAZO.Storage
 
         /// <summary>
         /// Retries reading stored master data up to 10 times, 10 ms apart, because the store call
-        /// before it is not awaited. The flag is set even if every attempt returns null, and
-        /// exceptions are discarded.
+        /// before it is not awaited. It reads even when master data is already loaded, so a new
+        /// download replaces it; until a read succeeds the old data stays. The flag is set even if
+        /// every attempt returns null, and exceptions are discarded.
         /// </summary>
         public async void DownloadCompleted()
         {
@@ -186,12 +187,14 @@ namespace PELRAZO.Storage
             try
             {
                 int count = 0;
-                while (_masterdata == null && count < 10)
+                MasterData stored = null;
+                while (stored == null && count < 10)
                 {
                     System.Threading.Thread.Sleep(10);
-                    _masterdata = (MasterData)await StoreManager.ReadObject(new MasterData());
+                    stored = (MasterData)await StoreManager.ReadObject(new MasterData());
                     count += 1;
                 }
+                if (stored != null) _masterdata = stored;
 
                 isMasterdataInitialized = true;
             }

@@ -42,8 +42,8 @@ namespace PELRAZO.Storage
                 // Send request now
                 GetMasterData request = new GetMasterData();
 
-                // Every exception is discarded, including network failures and parse failures, and
-                // the loop goes on to the next wait.
+                // An exception, such as a response that cannot be parsed, is flagged as the error of
+                // the last request, and the loop goes on to the next wait.
                 try
                 {
                     Response resp = await request.SendRequest();
@@ -83,8 +83,10 @@ namespace PELRAZO.Storage
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    data.isErrorOnLastRequest = true;
+                    data.lastErrorMessage = ex.Message;
                 }
 
 

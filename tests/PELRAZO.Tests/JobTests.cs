@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PELRAZO.Models;
+using PELRAZO.Storage;
 using Xamarin.Forms;
 using Xunit;
 
@@ -375,6 +377,11 @@ namespace PELRAZO.Tests
             Assert.Equal("Basisdaten laden: Die Basisdaten wurden aktualisiert", s.Alert);
             Assert.Equal(2, s.Server.RequestLog.Count(l => l.Contains("GET_DCMAPS_MASTERDATA")));
             Assert.Equal(3, s.Data.MasterData.JobList.Count);
+
+            // The worker's hourly download replaces master data that is already loaded.
+            var loaded = s.Data.MasterData;
+            ((DataManager_MasterDataWorker)typeof(DataManager).GetField("masterdataWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Data)).Reload();
+            Eventually(() => s.Server.RequestLog.Count(l => l.Contains("GET_DCMAPS_MASTERDATA")) == 3 && s.Data.MasterData != loaded);
 
             s.Run("yes");
             s.Server.Stop();

@@ -99,19 +99,19 @@ namespace PELRAZO.Storage
             //Create Base-Directory. Contains e.g. all TransferData-Files (xml)
             IFolder datafilefolder = await root.CreateFolderAsync(abs.GetBaseDir(), CreationCollisionOption.OpenIfExists);
 
-            // Keys are added with Add, so a second call in the same process throws on the
-            // duplicate base-directory key; the startup call should only run once.
+            // The type folders and files are added with Add, so a second call in the same process
+            // throws on a duplicate key; the startup call should only run once.
             if (datafilefolder != null)
             {
-                // Every master data class maps to the same "MasterData" key, so a second master
-                // data class makes this Add throw.
-                folderlist.Add(abs.GetBaseDir(), datafilefolder);
+                // Every master data class maps to the same "MasterData" key (and every recording
+                // data class to "RecordingData"), so the base directory is set, not added.
+                folderlist[abs.GetBaseDir()] = datafilefolder;
 
                 //Is it, e.g. the MasterData-Folder? then create one XML-File for all MasterData
                 if (abs.GetBaseFile() != "")
                 {
                     IFile datafile = await datafilefolder.CreateFileAsync(abs.GetBaseFile(), CreationCollisionOption.OpenIfExists);
-                    filelist.Add(abs.GetBaseDir(), datafile);
+                    filelist[abs.GetBaseDir()] = datafile;
                 }
                 //No, its RecordingData - this could be several files, so create subfolders for all needed RecordingData-Types
                 else
@@ -186,10 +186,8 @@ namespace PELRAZO.Storage
                 filelist.Add(uuid + obj.GetName() + ".txt", file);
             }
 
-            // The result of the write is discarded, so this returns true even when writing fails.
-            await StoreObject(obj.ObjectToXMLString(), file);
-
-            return true;
+            // The result of the write is returned, so a failed write gives false.
+            return await StoreObject(obj.ObjectToXMLString(), file);
         }
 
         /// <summary>
@@ -309,19 +307,19 @@ namespace PELRAZO.Storage
             return requestlist;
         }
 
-        public static async Task<bool> MoveRequestsTo(List<string> requestnames, DataManager.RecordingFileTypes type)
+        public static async Task<bool> MoveRequestsTo(List<string> requestnames, DataManager.RecordingFileTypes type, IStorableObject model)
         {
             try
             {
-                // The target folder is looked up by the bare enum name, without a type prefix, and
-                // request names that are not indexed give a null file.
+                // The target folder is looked up by the model's type name and the enum name, as
+                // GetRequestList does, and request names that are not indexed give a null file.
                 IFolder targetfolder = null;
-                folderlist.TryGetValue(type.ToString(), out targetfolder);
+                folderlist.TryGetValue(model.GetType().Name + "_" + type.ToString(), out targetfolder);
                 foreach (string request in requestnames)
                 {
                     IFile file = null;
                     filelist.TryGetValue(request, out file);
-                    await file.MoveAsync(targetfolder.Path, NameCollisionOption.ReplaceExisting);
+                    await file.MoveAsync(Path.Combine(targetfolder.Path, file.Name), NameCollisionOption.ReplaceExisting);
                     file = null;
                 }
                 return true;
@@ -349,7 +347,8 @@ namespace PELRAZO.Storage
                 // OpenIfExists makes the write overwrite an existing copy that has the same name,
                 // which is the file itself when it already lies in the target folder.
                 IFile targetfile = await targetfolder.CreateFileAsync(file.Name, CreationCollisionOption.OpenIfExists);
-                if (await StoreObject(obj.ObjectToXMLString(), targetfile) && targetfile.Path != file.Path)
+                bool written = await StoreObject(obj.ObjectToXMLString(), targetfile);
+                if (written && targetfile.Path != file.Path)
                 {
                     filelist.Remove(file.Name);
                     filelist.Add(targetfile.Name, targetfile);
@@ -357,7 +356,7 @@ namespace PELRAZO.Storage
                 }
 
 
-                return true;
+                return written;
             }
             catch (FileOperationException )
             {

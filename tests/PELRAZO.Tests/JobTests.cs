@@ -19,6 +19,10 @@ namespace PELRAZO.Tests
             Assert.True(condition());
         }
 
+        /// <summary>A second master data class beside the app's own: the storage setup at each start
+        /// must take both (they share the MasterData folder and file).</summary>
+        public class SecondMasterData : Storage.Abstracts.AMasterData { }
+
         [Fact]
         public void Job01_StartShowsLoginWithVersionPrefillsStoredDataAndMakesFolders()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using PELRAZO.Models;
@@ -82,8 +83,17 @@ namespace PELRAZO.Tests
             Assert.Single(s.Server.ReportParts);
 
             // A second pass that moves the same entry finds it in the target folder already.
-            await StoreManager.MoveRequestTo(s.Data.reportParts.ReportPartList[0], DataManager.RecordingFileTypes.Sent);
+            var sent = s.Data.reportParts.ReportPartList[0];
+            await StoreManager.MoveRequestTo(sent, DataManager.RecordingFileTypes.Sent);
             s.StoredPart("Sent", "S1");
+
+            // Moving by file name finds the type's state folder; a write that fails says so.
+            Assert.True(await StoreManager.MoveRequestsTo(new List<string> { sent.GetFileName() }, DataManager.RecordingFileTypes.Error, sent));
+            string moved = Path.Combine(s.AppFolder, "RecordingData", "ReportPart", "Error", sent.GetFileName());
+            s.StoredPart("Error", "S1");
+            File.Delete(moved);
+            Directory.CreateDirectory(moved);
+            Assert.False(await StoreManager.StoreObject(sent));
         }
 
         [Fact]

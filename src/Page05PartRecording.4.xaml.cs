@@ -13,8 +13,8 @@ namespace PELRAZO {
     {    
         private async void GridParts_GridLongPressed(object sender, GridLongPressedEventArgs args)
         {
-            // Any exception from the dialog or the removal is swallowed, so a failed delete leaves
-            // the grid unchanged without notice.
+            // An exception from the dialog or the removal is shown as an alert, so a failed delete
+            // leaves the grid unchanged with a notice.
             try
             {
                 // Row index 0 is the grid header, so only data rows are considered. The row's
@@ -29,8 +29,10 @@ namespace PELRAZO {
                     }
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Fehler", ex.Message, "OK");
+            }
         }
         #region Member
 

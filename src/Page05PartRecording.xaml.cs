@@ -385,7 +385,7 @@ namespace PELRAZO
             {
                 if (reportPart.CountNotOK > 0)
                 {
-                    reportPart.Status = "green";
+                    reportPart.Status = "yellow";
                 }
                 else
                 {

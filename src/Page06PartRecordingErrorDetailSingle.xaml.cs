@@ -115,18 +115,18 @@ namespace PELRAZO
 
         async void ConfirmNOKFailedClicked(object sender, EventArgs e)
         {
-            // The result is set to OK before the selection is checked. If the alert path runs, the
-            // page stays open with OK already set.
-            PageResult = PageResultsOKCANCEL.OK;
+            // The result and the part's details change only once features are chosen. If the
+            // alert path runs, the page stays open and the part is left as it was.
 			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
 			selectedItems.Add(ErrorDetails.SelectedItem);
 			// In token multi-select mode SelectedItem holds the selected items as a collection.
 			// Casting a null SelectedItem yields null, so the null check below catches "nothing
 			// picked".
 			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
-			_reportpart.ErrorDetails.Clear();
 			if (ErrorDetailList != null)
 			{
+				PageResult = PageResultsOKCANCEL.OK;
+				_reportpart.ErrorDetails.Clear();
 				foreach (Models.ErrorDetail e1 in ErrorDetailList)
 				{
 					Models.ErrorDetail newED = new Models.ErrorDetail();
@@ -146,15 +146,15 @@ namespace PELRAZO
 
 		async void ConfirmReworkedOKClicked(object sender, EventArgs e)
         {
-            PageResult = PageResultsOKCANCEL.OK;
-			_reportpart.CountFailed = 0;
-            _reportpart.CountReworkedOK = 1; //immer nur 1
 			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
 			selectedItems.Add(ErrorDetails.SelectedItem);
 			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
-			_reportpart.ErrorDetails.Clear();
 			if (ErrorDetailList != null)
 			{
+				PageResult = PageResultsOKCANCEL.OK;
+				_reportpart.CountFailed = 0;
+				_reportpart.CountReworkedOK = 1; //immer nur 1
+				_reportpart.ErrorDetails.Clear();
 				foreach (Models.ErrorDetail e1 in ErrorDetailList)
 				{
 					Models.ErrorDetail newED = new Models.ErrorDetail();
@@ -174,20 +174,21 @@ namespace PELRAZO
 
 		async void ConfirmReworkedFailedClicked(object sender, EventArgs e)
 		{
-			PageResult = PageResultsOKCANCEL.OK;
 			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
 			selectedItems.Add(ErrorDetails.SelectedItem);
 			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
-			_reportpart.ErrorDetails.Clear();
 			if (ErrorDetailList != null)
 			{
+				PageResult = PageResultsOKCANCEL.OK;
+				_reportpart.ErrorDetails.Clear();
 				foreach (Models.ErrorDetail e1 in ErrorDetailList)
 				{
 					Models.ErrorDetail newED = new Models.ErrorDetail();
 					newED.cataloguenumber = e1.cataloguenumber;
 					newED.errordescription = e1.errordescription;
 					newED.countreworkedok = 0;
-					newED.countdirectfailed = 1;
+					newED.countreworkednok = 1;
+					newED.countdirectfailed = 0;
 					_reportpart.ErrorDetails.Add(newED);
 				}
 				await Navigation.PopAsync();

@@ -20,27 +20,27 @@ namespace PELRAZO
 
             InitializeComponent();
 
-            CheckInstructionCollection filtered = new CheckInstructionCollection();
+            CheckInstructionCollection checkInstructionList = new CheckInstructionCollection();
             foreach(CheckInstruction g in _data.currentJob.CheckInstructions)
             {
-                filtered.CheckInstructionList.Add(g);
+                checkInstructionList.CheckInstructionList.Add(g);
             }
             cmbCheckInstructions.DisplayMemberPath = "DisplayName";
             cmbCheckInstructions.IsSelectedItemsVisibleInDropDown = false;
-            cmbCheckInstructions.DataSource = filtered.CheckInstructionList;
+            cmbCheckInstructions.DataSource = checkInstructionList.CheckInstructionList;
 
             // For label types ending in "_mixed" the part dropdown gets no list, so the part
             // number is typed freely.
             if(!_data.currentBaseData.Labeltype.LabeltypeCode.EndsWith("_mixed"))
             {
-                PartCollection filteredParts = new PartCollection();
+                PartCollection partList = new PartCollection();
                 foreach (Part e in _data.currentJob.PartList)
                 {
-                    filteredParts.PartList.Add(e);
+                    partList.PartList.Add(e);
                 }
                 cmbPart.DisplayMemberPath = "partnumber1";
                 cmbPart.IsSelectedItemsVisibleInDropDown = true;
-                cmbPart.DataSource = filteredParts.PartList;
+                cmbPart.DataSource = partList.PartList;
             }            
                         
             txtMachine.TextChanged += Textfield_TextChanged;
@@ -174,14 +174,14 @@ namespace PELRAZO
             // Wrapping it in a list and taking element 0 hands back that same collection, cast for
             // the loop below.
             var itemcontainer = new ObservableCollection<object> { cmbCheckInstructions.SelectedItem };
-            ObservableCollection<object> motor =
+            ObservableCollection<object> selectedInstructions =
                 (ObservableCollection<Object>)(itemcontainer as IList<object>)[0];
             // The list is always replaced, so it ends up empty when no instruction is selected and
-            // motor is null.
+            // selectedInstructions is null.
             _data.currentBaseData.CheckInstructions = new List<CheckInstruction>();
-            if (motor != null)
+            if (selectedInstructions != null)
             {
-                foreach (CheckInstruction item in motor)
+                foreach (CheckInstruction item in selectedInstructions)
                 {
                     // Only guid, description and name are carried into new objects; other members
                     // of the selected instructions are not copied.

@@ -318,7 +318,7 @@ namespace PELRAZO {
 
             // Focus moves to the quantity after a short delay so the combo's own completion
             // handling runs first.
-            Thread NewThread = new Thread(delegate (object x) {
+            Thread focusThread = new Thread(delegate (object x) {
 
                 Thread.Sleep(100);
 
@@ -329,7 +329,7 @@ namespace PELRAZO {
 
             });
 
-            NewThread.Start();
+            focusThread.Start();
 
         }
 
@@ -459,7 +459,7 @@ namespace PELRAZO {
 
             // The short delay on a worker thread lets the Completed event finish before the UI is
             // changed; all UI work is marshalled back to the main thread.
-            Thread NewThread = new Thread(delegate (object x) {
+            Thread scanThread = new Thread(delegate (object x) {
 
                 Thread.Sleep(100);
 
@@ -506,7 +506,7 @@ namespace PELRAZO {
 
                     // Focus returns to the scan field only after a second delay, and the part
                     // dropdown that may have opened from setting its text is closed first.
-                    Thread NewThread2 = new Thread(delegate (object y) {
+                    Thread refocusThread = new Thread(delegate (object y) {
 
                         Thread.Sleep(100);
 
@@ -518,7 +518,7 @@ namespace PELRAZO {
 
                     });
 
-                    NewThread2.Start();
+                    refocusThread.Start();
 
 
                 });
@@ -526,7 +526,7 @@ namespace PELRAZO {
 
             });
 
-            NewThread.Start();
+            scanThread.Start();
 
         }
 

@@ -16,7 +16,7 @@ namespace PELRAZO
         {
 
             //search for specified part number
-            Part p0 = null;
+            Part selectedPart = null;
             // The loop does not stop at a match, so if the job lists the same part number twice
             // the last entry wins.
             foreach (Part p in _data.currentJob.PartList)
@@ -24,11 +24,11 @@ namespace PELRAZO
                 // The comparison is exact and case-sensitive against the combo box text.
                 if (p.partnumber1.Equals(this.cmbPart.Text))
                 {
-                    p0 = p;
+                    selectedPart = p;
                 }
             }
 
-            if (p0 == null)
+            if (selectedPart == null)
             {
                 await this.DisplayAlert("Die Prüfteilnummer ist nicht korrekt", "Das Prüfteil mit der angegebenen Nummer ist nicht im Auftrag enthalten.", "OK");
                 return;
@@ -54,7 +54,7 @@ namespace PELRAZO
             reportPart.BaseData = this._data.currentBaseData;
             reportPart.ContainerNumber = this._data.currentBaseData.ContainerNumber;
             reportPart.ContainerCount = this._data.currentBaseData.ContainerCount;
-            reportPart.Part = p0;
+            reportPart.Part = selectedPart;
             reportPart.Guid = guid;
             reportPart.CountOK = Convert.ToInt32(this.txtOKCount.Value.ToString());
             // NotOK counts every piece that was not good at first check, reworked or not. Example:

@@ -25,7 +25,7 @@ namespace PELRAZO {
                     // Removal happens only after the user answers "Ja" in the confirmation dialog.
                     if (await DisplayAlert("Bitte bestätigen!", "Wollen Sie den Part löschen?", "Ja", "Nein"))
                     {
-                        DeleleteReportPart(args.RowIndex, (ReportPart)args.Record);
+                        DeleteReportPart(args.RowIndex, (ReportPart)args.Record);
                     }
                 }
             }

@@ -415,7 +415,7 @@ namespace PELRAZO
             GridParts.Refresh();
         }
 
-        private void DeleleteReportPart(int index, ReportPart reportPart)
+        private void DeleteReportPart(int index, ReportPart reportPart)
         {
             // Deletion is a soft delete: the record is stored with IsDeleted set in the pending
             // folder (one already sent goes back there), so the next upload sends the delete, and

@@ -34,15 +34,15 @@ namespace PELRAZO
         {
             base.OnAppearing();
 
-            string pl = "Nicht angegeben";
+            string checkLocation = "Nicht angegeben";
             // CheckLocation is trimmed, so a location made only of spaces is shown as not given.
             if (_data.currentBaseData.CheckLocation.Trim() != "")
-                pl = _data.currentBaseData.CheckLocation.Trim();
+                checkLocation = _data.currentBaseData.CheckLocation.Trim();
             lblContext1.Text =
                 "Auftrag: " + _data.currentBaseData.JobNumber + ", " + 
                 "Datum: " + _data.currentBaseData.Date.ToString("dd.MM.yy") + ", " +
                 "Schicht: " + _data.currentBaseData.Shift.DisplayName + ", " +
-                "Prüfort: " + pl;
+                "Prüfort: " + checkLocation;
 
             string s = "";
             // Staff names are joined with "; ". An empty list falls back to a placeholder text.
@@ -72,22 +72,22 @@ namespace PELRAZO
             }
             else if ((_reportpart.CountReworked != 0))
             {
-                string wichat = "";
+                string reworkText = "";
                 // OK and NOK are joined with "/" when both reworked counts are positive. The text
                 // is empty when neither is.
                 if (_reportpart.CountReworkedOK > 0)
                 {
-                    wichat = "OK";
+                    reworkText = "OK";
                 }
                 if (_reportpart.CountReworkedNOK > 0)
                 {
-                    if (!wichat.Equals(""))
+                    if (!reworkText.Equals(""))
                     {
-                        wichat += "/";
+                        reworkText += "/";
                     }
-                    wichat += "NOK";
+                    reworkText += "NOK";
                 }
-                lblStatus.Text = "Ausgewählte Aktion: " + wichat + " (nachgearbeitet)";
+                lblStatus.Text = "Ausgewählte Aktion: " + reworkText + " (nachgearbeitet)";
                 lblStatus.TextColor = Color.Goldenrod;
                 lblStatus.IsVisible = true;
             }
@@ -169,7 +169,7 @@ namespace PELRAZO
             // Expected count for the direct-reject column: CountFailed minus CountReworkedNOK, so
             // parts rejected after rework are not counted twice. Example: 10 failed with 3
             // reworked NOK gives a target of 7.
-            int f = (_reportpart.CountFailed - _reportpart.CountReworkedNOK);
+            int expectedFailed = _reportpart.CountFailed - _reportpart.CountReworkedNOK;
             // Error-Details summieren
             foreach (ErrorDetail ed in _reportpart.ErrorDetails)
             {
@@ -183,7 +183,7 @@ namespace PELRAZO
             // each total.
             LabelSumReworkNOK.Text = ReworkedNOK.ToString() + " von " + _reportpart.CountReworkedNOK.ToString();
             LabelSumReworkOK.Text = ReworkedOK.ToString() + " von " + _reportpart.CountReworkedOK.ToString();
-            LabelSumFailed.Text = Failed.ToString() + " von " + f.ToString();
+            LabelSumFailed.Text = Failed.ToString() + " von " + expectedFailed.ToString();
             // Yellow marks a total below its target, red a total above it, and green an exact
             // match. The same rule is applied to all three totals.
             if (ReworkedNOK < _reportpart.CountReworkedNOK)
@@ -210,11 +210,11 @@ namespace PELRAZO
             {
                 this.LabelSumReworkOK.BackgroundColor = Color.FromHex("#99FF99");
             }
-            if (Failed < (f))
+            if (Failed < expectedFailed)
             {
                 this.LabelSumFailed.BackgroundColor = Color.FromHex("#FFFF99");
             }
-            else if (Failed > (f))
+            else if (Failed > expectedFailed)
             {
                 this.LabelSumFailed.BackgroundColor = Color.FromHex("#FF9999");
             }

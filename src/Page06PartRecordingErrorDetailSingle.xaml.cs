@@ -31,7 +31,7 @@ namespace PELRAZO
             // part needs only the feature choice.
             GridCount.IsVisible = (rp.CountChecked > 1);
             GridSum.IsVisible = (rp.CountChecked > 1);
-			Models.Collections.ErrorDetailCollection ErrorDetailCollection = new Models.Collections.ErrorDetailCollection();
+			Models.Collections.ErrorDetailCollection errorDetailCollection = new Models.Collections.ErrorDetailCollection();
 			// Only features of the job part matching this report part are offered. If no part
 			// matches, the list is empty.
 			foreach (Models.Part p in _data.currentJob.PartList)
@@ -40,7 +40,7 @@ namespace PELRAZO
                 {
 					foreach (Models.ErrorDetail e in p.ListErrorDetails)
 					{
-                        ErrorDetailCollection.ErrorDetailList.Add(e);
+                        errorDetailCollection.ErrorDetailList.Add(e);
 					}
                 }
 			}
@@ -49,7 +49,7 @@ namespace PELRAZO
 			ErrorDetails.DisplayMemberPath = "errordescription";
 			// Already chosen features are left out of the drop-down to avoid picking one twice.
 			ErrorDetails.IsSelectedItemsVisibleInDropDown = false;
-			ErrorDetails.DataSource = ErrorDetailCollection.ErrorDetailList;  
+			ErrorDetails.DataSource = errorDetailCollection.ErrorDetailList;  
         }
 
 		protected override void OnAppearing()
@@ -288,36 +288,36 @@ namespace PELRAZO
 
 		private void UpdateSum()
 		{
-            int c1 = 0;
-            int c2 = 0;
-            int c3 = 0;
+            int reworkedNOK = 0;
+            int reworkedOK = 0;
+            int failed = 0;
             // Expected direct rejects are the failed count minus the reworked-blocked ones. For
             // example, CountFailed 5 and CountReworkedNOK 2 give 3.
-            int cf = _reportpart.CountFailed - _reportpart.CountReworkedNOK;
+            int expectedFailed = _reportpart.CountFailed - _reportpart.CountReworkedNOK;
             foreach(Models.ErrorDetail ed in _reportpart.ErrorDetails)
             {
                 // Details already stored on the part count too. The reworked-blocked share is
                 // reworked minus reworked-good, so 4 reworked with 1 good adds 3.
-                c1 = c1 + (ed.countreworked - ed.countreworkedok);
-				c2 = c2 + ed.countreworkedok;
-                c3 = c3 + ed.countdirectfailed;
+                reworkedNOK = reworkedNOK + (ed.countreworked - ed.countreworkedok);
+				reworkedOK = reworkedOK + ed.countreworkedok;
+                failed = failed + ed.countdirectfailed;
             }
 			// The counts typed on this screen are added on top of the stored details before
 			// comparing.
-			c1 = c1 + Convert.ToInt32(txtReworkNOKCount.Value);
-			c2 = c2 + Convert.ToInt32(txtReworkOKCount.Value);
-			c3 = c3 + Convert.ToInt32(txtFailCount.Value);
+			reworkedNOK = reworkedNOK + Convert.ToInt32(txtReworkNOKCount.Value);
+			reworkedOK = reworkedOK + Convert.ToInt32(txtReworkOKCount.Value);
+			failed = failed + Convert.ToInt32(txtFailCount.Value);
 
-            LabelSumReworkNOK.Text = c1.ToString() + " von " + _reportpart.CountReworkedNOK.ToString();
-			LabelSumReworkOK.Text = c2.ToString() + " von " + _reportpart.CountReworkedOK.ToString();
-			LabelSumFailed.Text = c3.ToString() + " von " + cf.ToString();
+            LabelSumReworkNOK.Text = reworkedNOK.ToString() + " von " + _reportpart.CountReworkedNOK.ToString();
+			LabelSumReworkOK.Text = reworkedOK.ToString() + " von " + _reportpart.CountReworkedOK.ToString();
+			LabelSumFailed.Text = failed.ToString() + " von " + expectedFailed.ToString();
 
             // Each sum is coloured by its target: yellow when below, red when above, green when
             // equal.
-            if(c1 < _reportpart.CountReworkedNOK)
+            if(reworkedNOK < _reportpart.CountReworkedNOK)
             {
                 LabelSumReworkNOK.BackgroundColor = Color.FromHex("#FFFF99");
-            } else if (c1 > _reportpart.CountReworkedNOK)
+            } else if (reworkedNOK > _reportpart.CountReworkedNOK)
             {
 				LabelSumReworkNOK.BackgroundColor = Color.FromHex("#FF9999");
 			}
@@ -326,11 +326,11 @@ namespace PELRAZO
 				LabelSumReworkNOK.BackgroundColor = Color.FromHex("#99FF99");
 			}
 
-			if (c2 < _reportpart.CountReworkedOK)
+			if (reworkedOK < _reportpart.CountReworkedOK)
 			{
 				LabelSumReworkOK.BackgroundColor = Color.FromHex("#FFFF99");
 			}
-			else if (c2 > _reportpart.CountReworkedOK)
+			else if (reworkedOK > _reportpart.CountReworkedOK)
 			{
 				LabelSumReworkOK.BackgroundColor = Color.FromHex("#FF9999");
 			}
@@ -339,11 +339,11 @@ namespace PELRAZO
 				LabelSumReworkOK.BackgroundColor = Color.FromHex("#99FF99");
 			}
 
-			if (c3 < cf)
+			if (failed < expectedFailed)
 			{
 				LabelSumFailed.BackgroundColor = Color.FromHex("#FFFF99");
 			}
-			else if (c3 > cf)
+			else if (failed > expectedFailed)
 			{
 				LabelSumFailed.BackgroundColor = Color.FromHex("#FF9999");
 			}

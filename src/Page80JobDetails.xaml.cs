@@ -53,14 +53,14 @@ namespace PELRAZO
             {
                 if (ch.guid == cguid)
                 {
-                    string ht = "Auftrag: " + _job.jobnumber + "<br/>";
-                    ht += "Prüfanweisung: " + ch.DisplayName.Replace("\n\n", "\n");
+                    string info = "Auftrag: " + _job.jobnumber + "<br/>";
+                    info += "Prüfanweisung: " + ch.DisplayName.Replace("\n\n", "\n");
                     // The header text is cut to 400 characters plus "..." so a long instruction
                     // name does not flood the file browser header.
-                    if (ht.Length > 400) ht = ht.Substring(0, 400) + "...";
+                    if (info.Length > 400) info = info.Substring(0, 400) + "...";
                     // The loop does not stop after a match, so duplicate guids would push one file
                     // browser page per matching instruction.
-                    await Navigation.PushAsync(new Page90FileBrowser(_data, "checkinstructions", _job.jobid.ToString(), ch.guid, "", "Dateien zur Arbeits-/Prüfanweisung", ht));
+                    await Navigation.PushAsync(new Page90FileBrowser(_data, "checkinstructions", _job.jobid.ToString(), ch.guid, "", "Dateien zur Arbeits-/Prüfanweisung", info));
                 }
             }
 

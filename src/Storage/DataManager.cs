@@ -154,13 +154,13 @@ namespace PELRAZO.Storage
                 if (rp.BaseData.JobId == currentJob.jobid)
                 {
 
-                    String tmpCN1 = "";
-                    String tmpCN2 = "";
-                    if (!String.IsNullOrEmpty(containernumber)) tmpCN1 = containernumber;
-                    if (!String.IsNullOrEmpty(rp.ContainerNumber)) tmpCN2 = rp.ContainerNumber;
+                    String wantedContainerNumber = "";
+                    String partContainerNumber = "";
+                    if (!String.IsNullOrEmpty(containernumber)) wantedContainerNumber = containernumber;
+                    if (!String.IsNullOrEmpty(rp.ContainerNumber)) partContainerNumber = rp.ContainerNumber;
 
                     // Select all with valid parameters
-                    if (tmpCN1 == tmpCN2 && rp.BaseData.Date == d && rp.BaseData.Shift.ShiftType == shift.ShiftType && !rp.IsDeleted)
+                    if (wantedContainerNumber == partContainerNumber && rp.BaseData.Date == d && rp.BaseData.Shift.ShiftType == shift.ShiftType && !rp.IsDeleted)
                     {
 
                         // Filter by part, if given

@@ -53,23 +53,23 @@ namespace PELRAZO.Storage
                         // Parse xml to masterdata object if not null or empty
                         if (!String.IsNullOrEmpty(resp.response_xml.InnerXml.ToString()))
                         {
-                            XmlDocument x = new XmlDocument();
+                            XmlDocument doc = new XmlDocument();
                             // The server's masterdata children are copied under a fresh root that
                             // carries the XML schema namespaces. The result is then deserialised
                             // as MasterData.
-                            x.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><masterdata xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"></masterdata>");
+                            doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><masterdata xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"></masterdata>");
 
 
-                            foreach (XmlNode xn in resp.response_xml.SelectSingleNode("masterdata").ChildNodes)
+                            foreach (XmlNode child in resp.response_xml.SelectSingleNode("masterdata").ChildNodes)
                             {
-                                XmlNode xn1 = x.ImportNode(xn, true);
-                                x.DocumentElement.AppendChild(xn1);
+                                XmlNode node = doc.ImportNode(child, true);
+                                doc.DocumentElement.AppendChild(node);
                             }
 
-                            MasterData _masterdata = (MasterData)Conv.XMLStringToStorableObject(x.OuterXml.ToString(), typeof(MasterData));
+                            MasterData masterdata = (MasterData)Conv.XMLStringToStorableObject(doc.OuterXml.ToString(), typeof(MasterData));
                             // Not awaited. DownloadCompleted polls storage because this write may
                             // not have finished yet.
-                            data.StoreObjectSingle(_masterdata);
+                            data.StoreObjectSingle(masterdata);
 
                             // When download completed do some callback
                             data.DownloadCompleted();

@@ -76,10 +76,10 @@ namespace PELRAZO.Network.Requests
         //#### Send the request #######
         public async Task<Response> SendRequest()
         {
-            // waitendof is set once parsing starts, so a parse failure reports an invalid server
-            // response instead of the raw exception text.
+            // isParsingResponse is set once parsing starts, so a parse failure reports an invalid
+            // server response instead of the raw exception text.
             string response = "";
-            bool waitendof = false;
+            bool isParsingResponse = false;
             try
             {
                 httpClient = BuildHttpClient();
@@ -133,7 +133,7 @@ namespace PELRAZO.Network.Requests
                 response = HttpUtility.HtmlDecode(response);
                 using (TextReader sr = new StringReader(response))
                 {
-                    waitendof = true;
+                    isParsingResponse = true;
                     var doc = new XmlDocument();
                     doc.Load(sr);
                     
@@ -148,7 +148,7 @@ namespace PELRAZO.Network.Requests
                     return r;
                 }
             }
-            catch (TaskCanceledException __ex)
+            catch (TaskCanceledException)
             {
                 resp = new Response();
                 resp.response_code = "599";
@@ -159,7 +159,7 @@ namespace PELRAZO.Network.Requests
             {
                 resp = new Response();
                 resp.response_code = "599";
-                resp.response_message = "Fehler bei der Datenübertragung: " + (waitendof ? "Der Server hat eine ungültige Antwort gesendet" : ex.Message);
+                resp.response_message = "Fehler bei der Datenübertragung: " + (isParsingResponse ? "Der Server hat eine ungültige Antwort gesendet" : ex.Message);
                 if (ex.InnerException != null)
                     resp.response_message += "\n" + ex.InnerException.Message;
                 // This strips a fixed system message text and collapses doubled line breaks.

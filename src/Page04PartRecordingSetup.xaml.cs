@@ -194,14 +194,13 @@ namespace PELRAZO
             // In token multi-select mode SelectedItem holds a collection of the chosen
             // instructions. Each one is copied with only guid, description and name into a fresh
             // list, so earlier selections are replaced.
-            var itemcontainer = new ObservableCollection<object>() { cmbCheckInstructions.SelectedItem };
-            var itm = (ObservableCollection<object>)itemcontainer[0];
+            var selectedInstructions = (ObservableCollection<object>)cmbCheckInstructions.SelectedItem;
 
             _data.currentBaseData.CheckInstructions = new List<CheckInstruction>();
 
-            if (itm is ObservableCollection<object>)
+            if (selectedInstructions is ObservableCollection<object>)
             {
-                foreach (CheckInstruction checkInstruction in itm)
+                foreach (CheckInstruction checkInstruction in selectedInstructions)
                 {
                     CheckInstruction cI = new CheckInstruction();
                     cI.guid = checkInstruction.guid;
@@ -221,7 +220,7 @@ namespace PELRAZO
             if (!isNumeric)
                 number = 0;
 
-            _data.currentBaseData.ContainerCount = Convert.ToInt32(number);
+            _data.currentBaseData.ContainerCount = number;
             _data.currentBaseData.VendorNumber = txtVendorNumber.Text;
             _data.currentBaseData.PackNumber = txtPackNumber.Text;
             _data.currentBaseData.PacktypeNumber = txtPacktypeNumber.Text;

@@ -170,12 +170,10 @@ namespace PELRAZO
             }
             
 
-            // In token multi-select mode SelectedItem holds a collection of the chosen items.
-            // Wrapping it in a list and taking element 0 hands back that same collection, cast for
-            // the loop below.
-            var itemcontainer = new ObservableCollection<object> { cmbCheckInstructions.SelectedItem };
+            // In token multi-select mode SelectedItem holds a collection of the chosen items, cast
+            // for the loop below.
             ObservableCollection<object> selectedInstructions =
-                (ObservableCollection<Object>)(itemcontainer as IList<object>)[0];
+                (ObservableCollection<Object>)cmbCheckInstructions.SelectedItem;
             // The list is always replaced, so it ends up empty when no instruction is selected and
             // selectedInstructions is null.
             _data.currentBaseData.CheckInstructions = new List<CheckInstruction>();
@@ -198,7 +196,7 @@ namespace PELRAZO
             bool isNumeric = int.TryParse(txtContainerCount.Text, out int n);
             if (!isNumeric)
                 n = 0;
-            _data.currentBaseData.ContainerCount = Convert.ToInt32(n);
+            _data.currentBaseData.ContainerCount = n;
             _data.currentBaseData.Machine = txtMachine.Text;
             _data.currentBaseData.Tool = txtTool.Text;
             _data.currentBaseData.AcceptanceBy = txtAcceptanceBy.Text;

@@ -385,14 +385,10 @@ namespace PELRAZO {
 
             }           
 
-            ObservableCollection<object> itemcontainer = new ObservableCollection<object> {
-                cmbCheckInstructions.SelectedItem
-            };
-
-            // SelectedItem of the multi-select combo is cast to ObservableCollection<object>; the
-            // wrapper collection only exists to reach it by index. If nothing is selected the cast
-            // yields null, and the loop below is skipped, leaving an empty instruction list.
-            ObservableCollection<object> items = (ObservableCollection<object>)itemcontainer[0];
+            // SelectedItem of the multi-select combo is cast to ObservableCollection<object>. If
+            // nothing is selected the cast yields null, and the loop below is skipped, leaving an
+            // empty instruction list.
+            ObservableCollection<object> items = (ObservableCollection<object>)cmbCheckInstructions.SelectedItem;
 
             // A new list is built every time, so instructions from an earlier handling unit never
             // carry over; each entry copies only guid and description.
@@ -420,7 +416,7 @@ namespace PELRAZO {
             if (!isNumeric)
                 n = 0;
 
-            _data.currentBaseData.ContainerCount = Convert.ToInt32(n);
+            _data.currentBaseData.ContainerCount = n;
             _data.currentBaseData.VendorNumber = txtVendorNumber.Text;
             _data.currentBaseData.PackNumber = txtPackNumber.Text;
             _data.currentBaseData.PacktypeNumber = txtPacktypeNumber.Text;

@@ -284,8 +284,7 @@ namespace PELRAZO
                 staffText += s.staffname;
             }
             lblContext2.Text = "Prüfer: " + (staffText.Length > 0 ? staffText : "Kein Prüfer angegeben");
-            string containerNumberText = "";
-            containerNumberText = _data.currentBaseData.Labeltype.ContainerLabel + "-Nummer: Keine Nummer angegeben";
+            string containerNumberText = _data.currentBaseData.Labeltype.ContainerLabel + "-Nummer: Keine Nummer angegeben";
             if(!string.IsNullOrEmpty(_data.currentBaseData.ContainerNumber))
                 containerNumberText = _data.currentBaseData.Labeltype.ContainerLabel + "-Nummer: " + _data.currentBaseData.ContainerNumber;
             lblContext2.Text += ",  " + containerNumberText;

@@ -142,7 +142,7 @@ namespace PELRAZO
             // The handler runs when the child page is popped. Both outcomes refresh the sums,
             // because the child receives _reportpart by reference and may already have changed its
             // entries.
-            page.Disappearing += new EventHandler((sender2, e2) =>
+            page.Disappearing += (sender2, e2) =>
             {
                 switch (page.PageResult)
                 {
@@ -157,7 +157,7 @@ namespace PELRAZO
                         UpdateSum();
                         break;
                 }
-            });
+            };
             await Navigation.PushAsync(page);
         }
 

@@ -117,12 +117,10 @@ namespace PELRAZO
         {
             // The result and the part's details change only once features are chosen. If the
             // alert path runs, the page stays open and the part is left as it was.
-			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
-			selectedItems.Add(ErrorDetails.SelectedItem);
 			// In token multi-select mode SelectedItem holds the selected items as a collection.
 			// Casting a null SelectedItem yields null, so the null check below catches "nothing
 			// picked".
-			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
+			var ErrorDetailList = (ObservableCollection<object>)ErrorDetails.SelectedItem;
 			if (ErrorDetailList != null)
 			{
 				PageResult = PageResultsOKCANCEL.OK;
@@ -146,9 +144,7 @@ namespace PELRAZO
 
 		async void ConfirmReworkedOKClicked(object sender, EventArgs e)
         {
-			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
-			selectedItems.Add(ErrorDetails.SelectedItem);
-			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
+			var ErrorDetailList = (ObservableCollection<object>)ErrorDetails.SelectedItem;
 			if (ErrorDetailList != null)
 			{
 				PageResult = PageResultsOKCANCEL.OK;
@@ -174,9 +170,7 @@ namespace PELRAZO
 
 		async void ConfirmReworkedFailedClicked(object sender, EventArgs e)
 		{
-			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
-			selectedItems.Add(ErrorDetails.SelectedItem);
-			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
+			var ErrorDetailList = (ObservableCollection<object>)ErrorDetails.SelectedItem;
 			if (ErrorDetailList != null)
 			{
 				PageResult = PageResultsOKCANCEL.OK;
@@ -201,11 +195,9 @@ namespace PELRAZO
 
 		async void OKClicked(object sender, EventArgs e)
         {
-			ObservableCollection<object> selectedItems = new ObservableCollection<object>();
-			selectedItems.Add(ErrorDetails.SelectedItem);
 			// A null list means no feature was chosen; the page then stays open and shows an
 			// alert.
-			var ErrorDetailList = (ObservableCollection<object>)selectedItems[0];
+			var ErrorDetailList = (ObservableCollection<object>)ErrorDetails.SelectedItem;
 
             if (ErrorDetailList != null)
             {

@@ -110,8 +110,7 @@ namespace PELRAZO
 			// an alert.
 			if (resp.response_code == "200")
 			{
-				FileList fl = (FileList)PELRAZO.Utils.Conv.XMLStringToObject(resp.GetData().OuterXml.ToString(), typeof(FileList));
-				return fl;
+				return (FileList)Conv.XMLStringToObject(resp.GetData().OuterXml, typeof(FileList));
 			}
 			else throw new Exception(resp.response_message);
 

@@ -24,7 +24,7 @@ namespace PELRAZO.Models
 
         public string GetName()
         {
-            return GetType().Name.ToString();
+            return GetType().Name;
         }
 
         public Type GetObjectType()

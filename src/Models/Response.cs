@@ -26,7 +26,7 @@ namespace PELRAZO.Models
         /// </summary>
         public XmlDocument GetData()
         {
-            if (response_xml != null && !(string.IsNullOrEmpty(response_xml.InnerXml.ToString())))
+            if (response_xml != null && !string.IsNullOrEmpty(response_xml.InnerXml))
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><data xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"></data>");

@@ -83,11 +83,8 @@ namespace PELRAZO.Storage
             masterdataWorker.RunWorkerAsync();
 
             // Read Pending Reports
-            ReportPartCollection repPending = new ReportPartCollection();
-            ReportPartCollection repSent = new ReportPartCollection();
-
-            repPending = await LoadReports(RecordingFileTypes.Pending);
-            repSent = await LoadReports(RecordingFileTypes.Sent);
+            ReportPartCollection repPending = await LoadReports(RecordingFileTypes.Pending);
+            ReportPartCollection repSent = await LoadReports(RecordingFileTypes.Sent);
 
             // Pending and sent reports are merged into one list, replacing what an earlier start
             // loaded. Reports in the error state are not loaded.
@@ -198,7 +195,7 @@ namespace PELRAZO.Storage
 
                 isMasterdataInitialized = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 

@@ -51,7 +51,7 @@ namespace PELRAZO.Storage
                     if (resp.response_code == "200")
                     {
                         // Parse xml to masterdata object if not null or empty
-                        if (!String.IsNullOrEmpty(resp.response_xml.InnerXml.ToString()))
+                        if (!String.IsNullOrEmpty(resp.response_xml.InnerXml))
                         {
                             XmlDocument doc = new XmlDocument();
                             // The server's masterdata children are copied under a fresh root that
@@ -66,7 +66,7 @@ namespace PELRAZO.Storage
                                 doc.DocumentElement.AppendChild(node);
                             }
 
-                            MasterData masterdata = (MasterData)Conv.XMLStringToStorableObject(doc.OuterXml.ToString(), typeof(MasterData));
+                            MasterData masterdata = (MasterData)Conv.XMLStringToStorableObject(doc.OuterXml, typeof(MasterData));
                             // Not awaited. DownloadCompleted polls storage because this write may
                             // not have finished yet.
                             data.StoreObjectSingle(masterdata);

@@ -56,15 +56,13 @@ namespace PELRAZO.Storage
                 foreach (var c in masterdataStorageClasses)
                 {
                     //Temp-Instantiate all Storage-Classes
-                    var o = Activator.CreateInstance(c);
-                    IStorageAbstracts sc = (IStorageAbstracts)o;
+                    IStorageAbstracts sc = (IStorageAbstracts)Activator.CreateInstance(c);
                     await CreateFolders(sc, root);
                 }
                 foreach (var c in recordingdataStorageClasses)
                 {
                     //Temp-Instantiate all Storage-Classes
-                    var o = Activator.CreateInstance(c);
-                    IStorageAbstracts sc = (IStorageAbstracts)o;
+                    IStorageAbstracts sc = (IStorageAbstracts)Activator.CreateInstance(c);
                     await CreateFolders(sc, root);
                 }
                 return true;
@@ -84,8 +82,7 @@ namespace PELRAZO.Storage
         {
             IFolder rootFolder = FileSystem.Current.LocalStorage;
 
-            IFolder folder = await rootFolder.CreateFolderAsync(AppBasePath, CreationCollisionOption.OpenIfExists);
-            return folder;
+            return await rootFolder.CreateFolderAsync(AppBasePath, CreationCollisionOption.OpenIfExists);
         }
 
         /// <summary>
@@ -142,18 +139,15 @@ namespace PELRAZO.Storage
                     //Add all files from folders (if any) to the file-list
                     foreach (IFile f in await sentdatafilefolder.GetFilesAsync())
                     {
-                        string filename = f.Name;
-                        filelist.Add(filename, f);
+                        filelist.Add(f.Name, f);
                     }
                     foreach (IFile f in await errdatafilefolder.GetFilesAsync())
                     {
-                        string filename = f.Name;
-                        filelist.Add(filename, f);
+                        filelist.Add(f.Name, f);
                     }
                     foreach (IFile f in await penddatafilefolder.GetFilesAsync())
                     {
-                        string filename = f.Name;
-                        filelist.Add(filename, f);
+                        filelist.Add(f.Name, f);
                     }
 
                 }
@@ -320,7 +314,6 @@ namespace PELRAZO.Storage
                     IFile file = null;
                     filelist.TryGetValue(request, out file);
                     await file.MoveAsync(Path.Combine(targetfolder.Path, file.Name), NameCollisionOption.ReplaceExisting);
-                    file = null;
                 }
                 return true;
             }
@@ -366,15 +359,11 @@ namespace PELRAZO.Storage
 
         private static string Encrypt(string xmlstring)
         {
-            string encstring = "";
-            encstring = Crypto.Encrypt(xmlstring, "Test");
-            return encstring;
+            return Crypto.Encrypt(xmlstring, "Test");
         }
         private static string Decrypt(string encryptedstr)
         {
-            string decstring = "";
-            decstring = Crypto.Decrypt(encryptedstr, "Test");
-            return decstring;
+            return Crypto.Decrypt(encryptedstr, "Test");
         }
 
     }

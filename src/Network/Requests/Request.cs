@@ -55,7 +55,6 @@ namespace PELRAZO.Network.Requests
         /// The base constructor overwrites this default with the "portalurl" application property
         /// once one is stored.
         /// </summary>
-        protected StringWriter sw = new StringWriter();
         //Set the used host of the service to use
         string url = "https://portal.example/interfaces/apps_data_receiver.php";
 
@@ -181,7 +180,7 @@ namespace PELRAZO.Network.Requests
             HttpClientHandler handler = new HttpClientHandler();
 
             httpClient = new HttpClient(handler);
-            httpClient.Timeout = TimeSpan.FromMilliseconds((15000));
+            httpClient.Timeout = TimeSpan.FromMilliseconds(15000);
             return httpClient;
         }
 

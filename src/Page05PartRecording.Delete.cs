@@ -34,8 +34,5 @@ namespace PELRAZO {
                 await DisplayAlert("Fehler", ex.Message, "OK");
             }
         }
-        #region Member
-
-        #endregion
     }
 }

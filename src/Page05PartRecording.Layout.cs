@@ -174,8 +174,7 @@ namespace PELRAZO
                 Padding = new Thickness(10, 10, 10, 10)
             };
 
-            // Placeholder text; the shown code never sets the container count, so it reads
-            // "Kontext" until something else writes to it.
+            // Placeholder text; ReloadList replaces it with the checked count.
             lblContainerCount = new Label
             {
                 Padding = new Thickness(5, 5, 5, 5),

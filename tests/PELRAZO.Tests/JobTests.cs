@@ -24,7 +24,7 @@ namespace PELRAZO.Tests
         public class SecondMasterData : Storage.Abstracts.AMasterData { }
 
         [Fact]
-        public void Job01_StartShowsLoginWithVersionPrefillsStoredDataAndMakesFolders()
+        public void StartShowsLoginWithVersionPrefillsStoredDataAndMakesFolders()
         {
             using var s = new Session();
             Assert.IsType<Page01Login>(s.Page);
@@ -45,7 +45,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job02_ClientCodeLooksUpThePortalAddress()
+        public void ClientCodeLooksUpThePortalAddress()
         {
             using var s = new Session();
             s.Run("type txtClient DEMO");
@@ -61,7 +61,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job03_LoginChecksFieldsAndPasswordThenStoresTokenAndMasterData()
+        public void LoginChecksFieldsAndPasswordThenStoresTokenAndMasterData()
         {
             using var s = new Session();
             s.Run("tap Anmelden");
@@ -86,7 +86,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job04_ChoosingAJobNeedsARowAndSetsTheBaseData()
+        public void ChoosingAJobNeedsARowAndSetsTheBaseData()
         {
             using var s = new Session();
             s.Login();
@@ -101,7 +101,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job05_JobDetailsListInstructionsOrTheNotice()
+        public void JobDetailsListInstructionsOrTheNotice()
         {
             using var s = new Session();
             s.Login();
@@ -116,7 +116,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job06_FileBrowserListsFilesDownloadsAndOpensOne()
+        public void FileBrowserListsFilesDownloadsAndOpensOne()
         {
             using var s = new Session();
             s.Login();
@@ -152,7 +152,7 @@ namespace PELRAZO.Tests
         [InlineData(0, typeof(Page04PartRecordingSetup_VDA4902))]
         [InlineData(3, typeof(Page04PartRecordingSetup_PEM))]
         [InlineData(4, typeof(Page04PartRecordingSetup))]
-        public void Job07_ChosenInspectorsAreKeptAndTheLabelTypesSetupPageOpens(int labeltype, Type setupPage)
+        public void ChosenInspectorsAreKeptAndTheLabelTypesSetupPageOpens(int labeltype, Type setupPage)
         {
             using var s = new Session();
             s.Login();
@@ -162,7 +162,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job08_ContainerSetupChecksThePartThenOpensRecording()
+        public void ContainerSetupChecksThePartThenOpensRecording()
         {
             using var s = new Session();
             s.Login();
@@ -182,7 +182,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job09_HandlingUnitScanCodesFillFieldsAndTheNumberNeedsTenCharacters()
+        public void HandlingUnitScanCodesFillFieldsAndTheNumberNeedsTenCharacters()
         {
             using var s = new Session();
             s.Login();
@@ -206,7 +206,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job10_MachineRecordingShowsMachineToolAndAcceptance()
+        public void MachineRecordingShowsMachineToolAndAcceptance()
         {
             using var s = new Session();
             s.Login();
@@ -222,7 +222,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job11_SinglePartsAreStoredAtOnceOrAfterTheErrorDetailPage()
+        public void SinglePartsAreStoredAtOnceOrAfterTheErrorDetailPage()
         {
             using var s = new Session();
             s.OpenRecording();
@@ -249,7 +249,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job12_CountsWithNotOkPiecesGoThroughTheErrorListPage()
+        public void CountsWithNotOkPiecesGoThroughTheErrorListPage()
         {
             using var s = new Session();
             s.OpenRecording(multiPart: true);
@@ -278,7 +278,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job13_TypingTheCheckUntilDeliveryNumberShowsTheNotice()
+        public void TypingTheCheckUntilDeliveryNumberShowsTheNotice()
         {
             using var s = new Session();
             s.Login();
@@ -293,7 +293,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job14_LongPressShowsTheRowsValues()
+        public void LongPressShowsTheRowsValues()
         {
             using var s = new Session();
             s.OpenRecording();
@@ -308,7 +308,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job15_DeletingARowRemovesJustItAndSendsTheDelete()
+        public void DeletingARowRemovesJustItAndSendsTheDelete()
         {
             using var s = new Session();
             s.OpenRecording();
@@ -341,7 +341,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job16_PendingEntriesAreUploadedInTheBackgroundAfterLogin()
+        public void PendingEntriesAreUploadedInTheBackgroundAfterLogin()
         {
             using var s = new Session();
             s.OpenRecording();
@@ -356,7 +356,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job17_SyncNeedsLoginThenUploads()
+        public void SyncNeedsLoginThenUploads()
         {
             using var s = new Session();
             s.Run("tap Synchronisieren");
@@ -370,7 +370,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job18_ReloadingMasterDataNeedsLoginThenDownloadsAgain()
+        public void ReloadingMasterDataNeedsLoginThenDownloadsAgain()
         {
             using var s = new Session();
             s.Run("tap Basisdaten laden");
@@ -394,7 +394,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job19_InfoShowsProductVersionAndCopyright()
+        public void InfoShowsProductVersionAndCopyright()
         {
             using var s = new Session();
             s.Run("tap Info");
@@ -409,7 +409,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job20_StatusLineShowsTheConnectionState()
+        public void StatusLineShowsTheConnectionState()
         {
             using var s = new Session();
             s.Run("tap Info");
@@ -421,7 +421,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job21_BackButtonFollowsEachPagesOwnHandling()
+        public void BackButtonFollowsEachPagesOwnHandling()
         {
             using var s = new Session();
             s.OpenRecording();
@@ -446,7 +446,7 @@ namespace PELRAZO.Tests
         }
 
         [Fact]
-        public void Job22_EntriesAreListedOnceAfterRestartAndNewLogin()
+        public void EntriesAreListedOnceAfterRestartAndNewLogin()
         {
             using var s = new Session();
             s.OpenRecording();

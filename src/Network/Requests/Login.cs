@@ -12,9 +12,6 @@ namespace PELRAZO.Network.Requests
         {
             RequestType = RequestTypes.LOGIN;
             m_user = u;
-            // This self-assignment has no effect; the password goes out exactly as it was set on
-            // the person.
-            m_user.Password = m_user.Password;
 
             //XML-Serializer definieren und Request serialisieren
             serializerRequest = new XmlSerializer(typeof(Login));

@@ -109,17 +109,17 @@ namespace PELRAZO.Network.Requests
                 // The 45 s timeout replaces the 15 s set in BuildHttpClient, and it is valid here
                 // only because no request has run on the new client yet.
                 httpClient.Timeout = new TimeSpan(0, 0, 45);
-                HttpResponseMessage Hresponse = await httpClient.PostAsync(url, content);
+                HttpResponseMessage httpResponse = await httpClient.PostAsync(url, content);
 
 
                 //Get response from request
-                response = await Hresponse.Content.ReadAsStringAsync();
+                response = await httpResponse.Content.ReadAsStringAsync();
 
                 // For downloads the body is read a second time as bytes, and this path requires
                 // the request to be a RequestGetFile.
                 if (IsFileDownload)
                 {
-                    byte[] file = await Hresponse.Content.ReadAsByteArrayAsync();
+                    byte[] file = await httpResponse.Content.ReadAsByteArrayAsync();
                     string path = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     string filename = (this as RequestGetFile).filename;
                     File.WriteAllBytes(Path.Combine(path, filename), file);
